@@ -196,17 +196,23 @@ namespace ContentGen
             });
         }
 
+        /// <summary>An XACT file's magic, tool version, format version, CRC, time stamp and platform.</summary>
+        static void XactHeader(BinaryWriter writer, string magic, ushort version)
+        {
+            writer.Write(Ascii(magic));
+            foreach (ushort value in new ushort[] { 0, version, 0 })
+                writer.Write(value);
+            writer.Write(0L);
+            writer.Write((byte)1);
+        }
+
         static void XactSettings(string[] categories)
         {
             const int categoriesOffset = 77;
             int namesOffset = categoriesOffset + categories.Length * 10;
             Write("MySounds.xgs", writer =>
             {
-                writer.Write(Ascii("XGSF"));
-                foreach (ushort value in new ushort[] { 0, 42, 0 })
-                    writer.Write(value);
-                writer.Write(0L);
-                writer.Write((byte)1);
+                XactHeader(writer, "XGSF", 42);
                 // categories, no variables, no RPC curves, no DSP presets or parameters
                 foreach (ushort value in new ushort[] { (ushort)categories.Length, 0, 0, 0, 0, 0, 0 })
                     writer.Write(value);
@@ -274,11 +280,7 @@ namespace ContentGen
             int soundsOffset = waveBanksOffset + 64;
             Write("Sound Bank.xsb", writer =>
             {
-                writer.Write(Ascii("SDBK"));
-                foreach (ushort value in new ushort[] { 0, 43, 0 })
-                    writer.Write(value);
-                writer.Write(0L);
-                writer.Write((byte)1);
+                XactHeader(writer, "SDBK", 43);
                 // simple cues, no complex cues, all cues, one wave bank, sounds, the cue names' length
                 foreach (ushort value in new ushort[] { (ushort)cues.Length, 0, 0, (ushort)cues.Length })
                     writer.Write(value);
