@@ -433,6 +433,8 @@ namespace SpaceInv
         private void UpdateGameOver(GameTime gameTime)
         {
             oldKeyState = keyState;
+            // The menu's timer starts when this screen goes to the menu, as it does from the high scores.
+            MenuTime = gameTime.TotalGameTime.TotalMilliseconds;
             // This assumes HighScoreList is sorted in descending order, so its last entry is the
             // lowest score. Only a score above it gets to enter a name.
             if (score > HighScoreList.Last().score)
