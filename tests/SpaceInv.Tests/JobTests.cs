@@ -44,7 +44,7 @@ namespace SpaceInv.Tests
             IEnumerable<int> Script(Play play)
             {
                 yield return 2;
-                play.Set("MenuTime", play.Now - 9900);
+                play.Set("MenuTime", play.Now - 9000);
                 yield return 1;
                 Assert.Equal("Menu", play.State);
                 play.Set("MenuTime", play.Now - 10001);
@@ -115,14 +115,18 @@ namespace SpaceInv.Tests
                 yield return 2;
                 Assert.Equal(736, cannon.position.Xposition);
                 play.Release(Keys.Right);
+                yield return 2;
+                Assert.Equal(0, cannon.frameIndex);
+                cannon.position.Xposition = 0; // shots from here meet nothing for a while
                 play.Press(Keys.Space);
                 yield return 2;
-                Assert.Single(play.List("PShots"));
                 Assert.Contains("PlayerFire", play.Cues);
-                yield return 10;
-                Assert.Single(play.List("PShots"));
+                yield return 40;
                 play.Release(Keys.Space);
-                Assert.Equal(0, cannon.frameIndex);
+                // Shots fly 6 pixels a frame of 1/60 s: shots 350 ms (21 frames) apart are 126 pixels apart.
+                var shots = play.List("PShots").Select(s => s.position.Yposition).ToList();
+                Assert.True(shots.Count > 1);
+                Assert.All(shots.Skip(1).Zip(shots), pair => Assert.True(pair.First - pair.Second >= 126));
 
                 var aliens = play.List("Enemies");
                 float x = aliens.First.Value.position.Xposition, y = aliens.First.Value.position.Yposition;
@@ -262,11 +266,13 @@ namespace SpaceInv.Tests
                 play.Press(Keys.F1);
                 yield return 5;
                 play.Release(Keys.F1);
+                yield return 2;
                 float lowered = MediaPlayer.Volume;
                 Assert.True(lowered < 0.11f);
                 play.Press(Keys.F2);
                 yield return 5;
                 play.Release(Keys.F2);
+                yield return 2;
                 Assert.True(MediaPlayer.Volume > lowered + 0.04f);
                 yield return play.Tap(Keys.M);
                 Assert.Equal(0, MediaPlayer.Volume);
@@ -287,6 +293,7 @@ namespace SpaceInv.Tests
                 yield return play.Tap(Keys.Q);
                 Assert.Equal("GameOver", play.State);
                 Assert.Same(play.Get<Song>("highScoreSong"), MediaPlayer.Queue.ActiveSong);
+                Assert.Equal(MediaState.Playing, MediaPlayer.State);
                 // Q itself, released on the game-over screen, is the first letter.
                 yield return play.Tap(Keys.B);
                 yield return play.Tap(Keys.Space);

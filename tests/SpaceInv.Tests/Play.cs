@@ -28,7 +28,6 @@ namespace SpaceInv.Tests
     class Play : DrawableGameComponent
     {
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
-        static readonly Type soundPool = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool");
         static readonly BlockingCollection<Action> gameThread = new BlockingCollection<Action>();
 
         static Play()
@@ -60,19 +59,21 @@ namespace SpaceInv.Tests
                     {
                         Environment.CurrentDirectory = AppContext.BaseDirectory;
                         // Static state of one game a process, which a disposed game leaves behind:
-                        // ObjectFactory's objects, MonoGame's GL contexts to delete (whose display is
-                        // closed), its sound instances and audio system (shut down), and the song.
-                        foreach (var (type, name) in new[] { (typeof(ObjectFactory), "textures"), (typeof(ObjectFactory), "objects"),
-                            (typeof(GraphicsDevice), "_disposeContexts"), (soundPool, "_playingInstances"), (soundPool, "_pooledInstances") })
-                            ((dynamic)type.GetField(name, Members).GetValue(null)).Clear();
-                        typeof(SoundEffect).GetField("_systemState", Members).SetValue(null, 0);
-                        MediaPlayer.Stop();
+                        // ObjectFactory's objects, and MonoGame's GL contexts to delete, whose display
+                        // is closed.
+                        ((IDictionary)typeof(ObjectFactory).GetField("textures", Members).GetValue(null)).Clear();
+                        ((IDictionary)typeof(ObjectFactory).GetField("objects", Members).GetValue(null)).Clear();
+                        ((IList)typeof(GraphicsDevice).GetField("_disposeContexts", Members).GetValue(null)).Clear();
                         using (var game = new SpaceInvaider())
                         {
                             var play = new Play(game, script);
                             game.Components.Add(play);
                             game.Run();
                             failure = play.failure;
+                            // The audio system lives as long as the process: the next game's sounds and
+                            // the finalizers of this one's need it, so Dispose leaves it running.
+                            MediaPlayer.Stop();
+                            typeof(SoundEffect).GetField("_systemState", Members).SetValue(null, 0);
                         }
                     }
                     catch (Exception e)
@@ -124,7 +125,7 @@ namespace SpaceInv.Tests
 
         /// <summary>The names of the cues that the game's audio engine is playing.</summary>
         internal IEnumerable<string> Cues =>
-            ((List<Cue>)typeof(AudioEngine).GetField("ActiveCues", Members).GetValue(Get<AudioEngine>("audioEngine"))).Select(c => c.Name);
+            ((List<Cue>)typeof(AudioEngine).GetField("ActiveCues", Members).GetValue(Get<AudioEngine>("audioEngine"))).Where(c => c.IsPlaying).Select(c => c.Name);
 
         internal static int Count(object explosionSystem) =>
             ((ICollection)typeof(ExplosionSystem).GetField("explosionsList", Members).GetValue(explosionSystem)).Count;
