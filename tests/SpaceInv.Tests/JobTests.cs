@@ -184,12 +184,11 @@ namespace SpaceInv.Tests
             }
         }
 
-        static GameObject Shoot(Play play, string list, string shot, float x, float y)
+        static void Shoot(Play play, string list, string shot, float x, float y)
         {
             GameObject go = ObjectFactory.GetObject(shot);
             go.position = new fVector2(x, y);
             play.List(list).AddLast(go);
-            return go;
         }
 
         [Fact]
@@ -220,7 +219,7 @@ namespace SpaceInv.Tests
             }
         }
 
-        internal static byte Alpha(RenderTarget2D image, int x, int y)
+        static byte Alpha(RenderTarget2D image, int x, int y)
         {
             var pixel = new Microsoft.Xna.Framework.Color[1];
             image.GetData(0, new Microsoft.Xna.Framework.Rectangle(x, y, 1, 1), pixel, 0, 1);
