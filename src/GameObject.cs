@@ -91,7 +91,7 @@ namespace SpaceInv
             GraphicsDev = GD;
             
             // The path is relative to the working directory, not the content root.
-            StreamReader dataFile = new StreamReader(DataFileName);
+            using StreamReader dataFile = new StreamReader(DataFileName);
 
             while (!dataFile.EndOfStream)
             {

@@ -245,7 +245,7 @@ namespace SpaceInv
         {
             if (File.Exists("HighScore.txt"))
             {
-                StreamReader sr = new StreamReader("HighScore.txt");
+                using StreamReader sr = new StreamReader("HighScore.txt");
                 HighScoreList.Clear();
                 while (!sr.EndOfStream)
                 {
@@ -918,19 +918,17 @@ namespace SpaceInv
             {
                 enemyNode = Enemies.First;
                 // Once a shot has destroyed an enemy, myNode already points at the next shot, and
-                // that shot is tested against the remaining enemies from where the scan left off,
-                // not from the first enemy again.
+                // that shot is tested against the remaining enemies from the first one again.
                 while (enemyNode != null && myNode != null)
                 {
                     if (Collision(enemyNode.Value, myNode.Value))
                     {
                         expSystem.addExplosion(new Vector2(myNode.Value.position.Xposition - 2, myNode.Value.position.Yposition + 2), PlayerShotVSEnemyExpData, gt);
                         score += enemyNode.Value.points;
-                        tempNode = enemyNode.Next;
-                        // The next nodes are saved before Remove, because a removed LinkedListNode
-                        // no longer links to its list.
+                        // The next shot is saved before its Remove below, because a removed
+                        // LinkedListNode no longer links to its list.
                         Enemies.Remove(enemyNode);
-                        enemyNode = tempNode;
+                        enemyNode = Enemies.First;
                         tempNode = myNode.Next;
                         PShots.Remove(myNode.Value);
                         myNode = tempNode;
@@ -975,20 +973,20 @@ namespace SpaceInv
 
             while (myNode != null)
             {
-                // A mothership hit does not move it off screen here. Clearing MotherShipMoving
-                // makes the next UpdateGame call snap it back to -200.
+                // A hit moves the mothership off screen at once, so no later shot in this frame
+                // can hit it again.
                 if (Collision(myNode.Value, MotherShip))
                 {
                     expSystem.addExplosion(new Vector2(myNode.Value.position.Xposition - 2, myNode.Value.position.Yposition - 2), PlayerShotVSMotherExpData, gt);
                     MotherShipMoving = false;
+                    MotherShip.position.Xposition = -200;
                     score += MotherShip.points;
                     tempNode = myNode.Next;
                     PShots.Remove(myNode.Value);
                     myNode = tempNode;
                 }
-                // After a hit, myNode already points at the next shot, and it is advanced once
-                // more, so the shot right after a mothership hit is not tested in this frame.
-                if (myNode != null)
+                // After a hit, myNode already points at the next shot, so it is not advanced.
+                else
                 {
                     myNode = myNode.Next;
                 }
@@ -1023,10 +1021,10 @@ namespace SpaceInv
                             tempNode = myNode.Next;
                             PShots.Remove(myNode.Value);
                             myNode = tempNode;
-                            // Setting barrierNode to null with continue ends the bunker loop for
-                            // this shot. Because myNode already points at the next shot, the outer
-                            // advance below still moves it one step further.
-                            barrierNode = null;
+                            // myNode already points at the next shot, so the bunker scan starts
+                            // again from the first bunker for it.
+                            barrierNode = Bunkers.First;
+                            index = 0;
                             continue;
                         }
                     }
@@ -1064,7 +1062,8 @@ namespace SpaceInv
                             tempNode = myNode.Next;
                             EShots.Remove(myNode.Value);
                             myNode = tempNode;
-                            barrierNode = null;
+                            barrierNode = Bunkers.First;
+                            index = 0;
                             continue;
                         }
                     }
